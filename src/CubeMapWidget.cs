@@ -20,7 +20,7 @@ namespace WaveAssetViewer
         public CubeMapWidget()
         {
             this.Build();
-            this.icon = new Gtk.Image(PixbufHelper.GetPixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/pause.png")));
+            this.icon = new Gtk.Image(PixbufHelper.GetPixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/pause.png")));
         }
 
         public CubeMapModel Asset { get; set; }
@@ -117,7 +117,7 @@ namespace WaveAssetViewer
             {
                 button.TooltipText = fc.Filename;
                 // The extension is lower-cased, so "Sky.PNG" for the top face lands as "posy.png".
-                string extension = Path.GetExtension(fc.Filename).ToLower();
+                string extension = System.IO.Path.GetExtension(fc.Filename).ToLower();
                 string destPath = FileUtils.PathCombine(this.AssetPath, path + extension);
                 var pattern = string.Format("{0}.*", path);
 
@@ -156,7 +156,7 @@ namespace WaveAssetViewer
                 fileButton.TooltipText = destPath;
                 // Thumbnails are forced to 100x100 whatever the source aspect ratio, fitting
                 // inside the 110x110 buttons set in the designer.
-                fileButton.Image = new Gtk.Image(PixbufHelper.GetPixbuf(Path.Combine(destPath))
+                fileButton.Image = new Gtk.Image(PixbufHelper.GetPixbuf(System.IO.Path.Combine(destPath))
                 .ScaleSimple(100, 100, InterpType.Bilinear));
             });            
         }

@@ -256,7 +256,7 @@ namespace WaveAssetViewer
             this.playButton.UseUnderline = true;
             this.playButton.Relief = Gtk.ReliefStyle.None;
             Gtk.Image playImage = new Gtk.Image();
-            playImage.Pixbuf = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/play.png"));
+            playImage.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/play.png"));
             this.playButton.Image = playImage;
             this.soundBar.Add(this.playButton);
             Gtk.Box.BoxChild playButtonChild = (Gtk.Box.BoxChild)this.soundBar[this.playButton];
@@ -273,7 +273,7 @@ namespace WaveAssetViewer
             this.pauseButton.UseUnderline = true;
             this.pauseButton.Relief = Gtk.ReliefStyle.None;
             Gtk.Image pauseImage = new Gtk.Image();
-            pauseImage.Pixbuf = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/pause.png"));
+            pauseImage.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/pause.png"));
             this.pauseButton.Image = pauseImage;
             this.soundBar.Add(this.pauseButton);
             Gtk.Box.BoxChild pauseButtonChild = (Gtk.Box.BoxChild)this.soundBar[this.pauseButton];

@@ -288,7 +288,7 @@ namespace WaveAssetViewer
 
         /// <summary>
         /// Shifts animation ranges for removing the sprite at spriteIndex. If First is after it,
-        /// only First drops by one. Otherwise, if End reaches it, End drops by one. Example:
+        /// First and End drop by one. Otherwise, if End reaches it, End drops by one. Example:
         /// First=2, End=2, removing index 2 gives End=1. Any animation whose Length becomes
         /// negative is then deleted.
         /// </summary>
@@ -304,6 +304,7 @@ namespace WaveAssetViewer
                 if (animation.First > spriteIndex)
                 {
                     animation.First--;
+                    animation.End--;
                 }
                 else if (animation.End >= spriteIndex)
                 {
@@ -339,6 +340,7 @@ namespace WaveAssetViewer
                 if (animation.First > spriteIndex)
                 {
                     animation.First++;
+                    animation.End++;
                 }
                 else if (animation.End >= spriteIndex)
                 {
@@ -620,8 +622,8 @@ namespace WaveAssetViewer
                 this.spriteSheet = spriteSheet;
                 this.store.Clear();
 
-                string projectDirectory = Path.GetDirectoryName(assetPath);
-                string spriteSheetName = Path.GetFileNameWithoutExtension(assetPath);
+                string projectDirectory = System.IO.Path.GetDirectoryName(assetPath);
+                string spriteSheetName = System.IO.Path.GetFileNameWithoutExtension(assetPath);
                 this.spriteSheetDirectory = FileUtils.PathCombine(projectDirectory, spriteSheetName);
 
                 var texturePacked = this.Pack();
@@ -707,7 +709,7 @@ namespace WaveAssetViewer
                 }
 
                 imageFiles.Add(file);
-                nameTexturePairing[Path.GetFileNameWithoutExtension(file)] = file;
+                nameTexturePairing[System.IO.Path.GetFileNameWithoutExtension(file)] = file;
             }
 
             bool promptUser = true;
@@ -1023,10 +1025,10 @@ namespace WaveAssetViewer
 
         private bool ShowImportQuestion(string xmlPath)
         {
-            string fileName = Path.GetFileName(xmlPath);
+            string fileName = System.IO.Path.GetFileName(xmlPath);
 
             MessageDialog question = new MessageDialog(this.Toplevel as Gtk.Window, DialogFlags.DestroyWithParent, MessageType.Info, ButtonsType.YesNo, "Importing " + fileName + " will remove the previous sprites. Do you want to continue?");
-            question.Title = "Import " + Path.GetFileName(xmlPath) + "?";
+            question.Title = "Import " + System.IO.Path.GetFileName(xmlPath) + "?";
 
             ResponseType result = (ResponseType)question.Run();
             question.Destroy();
@@ -1060,7 +1062,7 @@ namespace WaveAssetViewer
                 return;
             }
 
-            string spritesheetPath = FileUtils.PathCombine(Path.GetDirectoryName(xmlPath), texturePackerModel.ImagePath);
+            string spritesheetPath = FileUtils.PathCombine(System.IO.Path.GetDirectoryName(xmlPath), texturePackerModel.ImagePath);
             if (File.Exists(spritesheetPath))
             {
                 System.Drawing.Bitmap spritesheetBitmap = new System.Drawing.Bitmap(spritesheetPath);
@@ -1069,7 +1071,7 @@ namespace WaveAssetViewer
                 foreach (var sprite in texturePackerModel.Sprites)
                 {
                     WaveEngine.Common.Math.Rectangle rectangle = new WaveEngine.Common.Math.Rectangle(sprite.X, sprite.Y, sprite.Width, sprite.Height);
-                    string spriteName = Path.GetFileNameWithoutExtension(sprite.Name);
+                    string spriteName = System.IO.Path.GetFileNameWithoutExtension(sprite.Name);
 
                     SpriteSheetResource resource = new SpriteSheetResource
                     {

@@ -321,7 +321,7 @@ namespace WaveAssetViewer.WaveIntegration
         {
             // Finalization is suppressed first, so the context is not handled a second time after
             // explicit disposal.
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
             this.Dispose(true);
             base.Dispose();
         }

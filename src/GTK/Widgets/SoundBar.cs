@@ -202,7 +202,7 @@ namespace WaveAssetViewer.GTK.Widgets
             Gtk.Image loopImage = new Gtk.Image();
             // Icons load from the application's base directory; a missing file makes the Pixbuf
             // constructor throw.
-            loopImage.Pixbuf = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/repeat.png"));
+            loopImage.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/repeat.png"));
             this.loopButton.Image = loopImage;
             this.soundBar.Add(this.loopButton);
             Gtk.Box.BoxChild loopButtonChild = (Gtk.Box.BoxChild)this.soundBar[this.loopButton];
@@ -216,7 +216,7 @@ namespace WaveAssetViewer.GTK.Widgets
             this.stopButton.UseUnderline = true;
             this.stopButton.Relief = Gtk.ReliefStyle.None;
             Gtk.Image stopImage = new Gtk.Image();
-            stopImage.Pixbuf = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/stop.png"));
+            stopImage.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/stop.png"));
             this.stopButton.Image = stopImage;
             this.soundBar.Add(this.stopButton);
             Gtk.Box.BoxChild stopButtonChild = (Gtk.Box.BoxChild)this.soundBar[this.stopButton];
@@ -230,7 +230,7 @@ namespace WaveAssetViewer.GTK.Widgets
             this.playButton.UseUnderline = true;
             this.playButton.Relief = Gtk.ReliefStyle.None;
             Gtk.Image playImage = new Gtk.Image();
-            playImage.Pixbuf = new Gdk.Pixbuf(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/play.png"));
+            playImage.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/play.png"));
             this.playButton.Image = playImage;
             this.soundBar.Add(this.playButton);
             Gtk.Box.BoxChild playButtonChild = (Gtk.Box.BoxChild)this.soundBar[this.playButton];

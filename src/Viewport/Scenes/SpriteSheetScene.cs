@@ -40,7 +40,7 @@ namespace WaveAssetViewer.Viewport.Scenes
 
         protected override bool HasThumbnail
         {
-            get { return true; }
+            get { return this.texture != null; }
         }
 
         protected override void CreateScene()
