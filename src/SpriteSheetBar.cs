@@ -227,13 +227,13 @@ namespace WaveAssetViewer
         /// </summary>
         private void UpdateFrame()
         {
-            // Integer division when Frame and FramesPerSecond are both integers: frame 45 at 30
-            // fps gives 1 second, dropping the fraction.
-            long ticksAtFrame = this.animationCommand.Frame / this.currentAnimation.FramesPerSecond * 10000000;
+            // Frames over frames per second give seconds, with their fraction: frame 45 at 30 fps
+            // gives 1.5 seconds.
+            long ticksAtFrame = (long)((float)this.animationCommand.Frame / this.currentAnimation.FramesPerSecond * 10000000);
             TimeSpan time = TimeSpan.FromTicks(ticksAtFrame);
 
             // Shows the frame and the time as seconds and hundredths, so frame 45 at 30 fps reads
-            // "45 (01:00)".
+            // "45 (1:50)".
             this.textMessage.Text = string.Format("{0} ({1:s\\:ff})", this.animationCommand.Frame, time);
             WaveEditorServices.MessengerService.Send<TextMessage>(this.textMessage);
         }

@@ -116,6 +116,9 @@ namespace WaveAssetViewer.Tests
         {
             if (this.Window != null)
             {
+                // What the window's timers queued runs while its widgets still exist.
+                PumpFor(100);
+
                 // The window's tools are not destroyed with it in the program, which has one window.
                 foreach (var tool in new Widget[] { Find<SpriteListWidget>(this.Window), Find<ModelBar>(this.Window), Find<SpriteSheetBar>(this.Window), Find<GTK.Widgets.SoundBar>(this.Window) })
                 {
@@ -129,7 +132,6 @@ namespace WaveAssetViewer.Tests
                 }
 
                 this.Window.Destroy();
-                PumpFor(50);
             }
         }
 

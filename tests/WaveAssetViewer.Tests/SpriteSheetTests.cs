@@ -22,7 +22,7 @@ namespace WaveAssetViewer.Tests
         private static readonly string[] Names = { "s0", "s1", "s2", "s3", "s4", "s5" };
 
         /// <summary>A sheet of six packed 16x8 sprites, s0..s5 in that order, with animation run = [3..5].</summary>
-        private static MainWindow OpenSheet(Gui gui)
+        internal static MainWindow OpenSheet(Gui gui, string animations = "\"run\": { \"First\": 3, \"End\": 5 }")
         {
             foreach (var name in Names)
             {
@@ -31,7 +31,7 @@ namespace WaveAssetViewer.Tests
 
             string resources = string.Join(", ", Names.Select((n, i) => $"\"{n}\": {{ \"Name\": \"{n}\", \"Index\": {i} }}"));
             return gui.Open(gui.Describe("hero", "SpriteSheetModel", "SpriteSheetProfileModel",
-                ", \"Padding\": 2, \"Resources\": { " + resources + " }, \"Animations\": { \"run\": { \"First\": 3, \"End\": 5 } }"));
+                ", \"Padding\": 2, \"Resources\": { " + resources + " }, \"Animations\": { " + animations + " }"));
         }
 
         private static SpriteSheetModel Sheet => (SpriteSheetModel)WaveEditorServices.ProjectService.Asset;
