@@ -118,11 +118,6 @@ namespace WaveEngine.Framework.Sound
 
         public SoundInstance Play(SoundInfo sound, float volume, bool loop)
         {
-            if (!this.banks.Any(b => b.Contains(sound)))
-            {
-                throw new InvalidOperationException("The sound is in no registered sound bank.");
-            }
-
             var instance = new SoundInstance(sound.Duration, loop);
             this.instances.Add(instance);
             return instance;

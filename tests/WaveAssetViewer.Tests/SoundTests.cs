@@ -46,6 +46,7 @@ namespace WaveAssetViewer.Tests
                 Gui.Find<Button>(bar, "playButton").Click();
                 Gui.PumpFor(1000);
                 Assert.True(bar.IsPlaying);
+                Assert.InRange(Gui.Find<ProgressBar>(bar).Fraction, 0.001, 1);
 
                 Gui.Find<Button>(bar, "stopButton").Click();
                 Assert.False(bar.IsPlaying);

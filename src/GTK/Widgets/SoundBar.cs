@@ -74,18 +74,21 @@ namespace WaveAssetViewer.GTK.Widgets
         /// <param name="e">The <see cref="ElapsedEventArgs"/> instance containing the event data.</param>
         private void OnTick(object sender, ElapsedEventArgs e)
         {
-            // Runs on a timer thread, so ticks can still arrive just after a stop has cleared the
-            // flag.
-            if (this.isPlaying)
+            // Runs on a timer thread, so the bar is updated on the GTK main loop, where a stop
+            // that has cleared the flag is seen.
+            Gtk.Application.Invoke((o, a) =>
             {
-                var duration = this.Asset.Duration.TotalSeconds;
-                var now = DateTime.Now;
-                double elapsed = (now - this.initTime).TotalSeconds;
+                if (this.isPlaying)
+                {
+                    var duration = this.Asset.Duration.TotalSeconds;
+                    var now = DateTime.Now;
+                    double elapsed = (now - this.initTime).TotalSeconds;
 
-                // The remainder wraps progress each cycle; for a 4 s sound, 9 s elapsed gives (9 %
-                // 4) / 4 = 0.25. A zero duration makes this NaN.
-                this.timeBar.Fraction = (elapsed % duration) / duration;
-            }
+                    // The remainder wraps progress each cycle; for a 4 s sound, 9 s elapsed gives (9 %
+                    // 4) / 4 = 0.25. A zero duration makes this NaN.
+                    this.timeBar.Fraction = (elapsed % duration) / duration;
+                }
+            });
         }
 
         /// <summary>
