@@ -118,6 +118,7 @@ namespace WaveAssetViewer
             {
                 bar = this.spriteSheetBar = new SpriteSheetBar() { Asset = sheet };
                 panel = this.spriteList = new SpriteListWidget();
+                panel.SetSizeRequest(280, -1);
                 var names = sheet.Animations.Keys.ToArray();
                 clipChooser = CreateClipChooser(names, i => new Animation2DMessage() { Animation = sheet.Animations[names[i]] });
             }
@@ -140,7 +141,6 @@ namespace WaveAssetViewer
 
             if (panel != null)
             {
-                panel.SetSizeRequest(280, -1);
                 content.PackStart(panel, false, true, 0);
             }
 
