@@ -936,9 +936,10 @@ namespace WaveAssetViewer
 
             dialog.Filter = imageFilter;
 
-            if (dialog.Run() == (int)ResponseType.Ok && dialog.Filenames != null && dialog.Filenames.Length > 0)
+            string[] filenames = dialog.Run() == (int)ResponseType.Ok ? GetFilenames(dialog) : null;
+            if (filenames != null && filenames.Length > 0)
             {
-                foreach (string item in dialog.Filenames)
+                foreach (string item in filenames)
                 {
                     if (!string.IsNullOrEmpty(item))
                     {
@@ -953,6 +954,34 @@ namespace WaveAssetViewer
             {
                 WaveEditorServices.MessengerService.Send(this.refreshMessage);
             }
+        }
+
+        [System.Runtime.InteropServices.DllImport("libgtk-x11-2.0.so.0")]
+        private static extern IntPtr gtk_file_chooser_get_filenames(IntPtr chooser);
+
+        [System.Runtime.InteropServices.DllImport("libglib-2.0.so.0")]
+        private static extern void g_slist_free(IntPtr list);
+
+        [System.Runtime.InteropServices.DllImport("libglib-2.0.so.0")]
+        private static extern void g_free(IntPtr memory);
+
+        /// <summary>
+        /// Reads the chosen files from the native list once and frees it; the binding's Filenames
+        /// frees that list a second time when it is finalized, which aborts the program.
+        /// </summary>
+        private static string[] GetFilenames(FileChooserDialog dialog)
+        {
+            List<string> filenames = new List<string>();
+            IntPtr list = gtk_file_chooser_get_filenames(dialog.Handle);
+            for (IntPtr node = list; node != IntPtr.Zero; node = System.Runtime.InteropServices.Marshal.ReadIntPtr(node, IntPtr.Size))
+            {
+                IntPtr name = System.Runtime.InteropServices.Marshal.ReadIntPtr(node);
+                filenames.Add(GLib.Marshaller.Utf8PtrToString(name));
+                g_free(name);
+            }
+
+            g_slist_free(list);
+            return filenames.ToArray();
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace WaveAssetViewer.Tests
                 bool changed = false;
                 widget.PropertyChanged += (s, e) => changed = true;
                 string replacement = Gui.Image(Path.Combine(gui.Folder, "Clouds.PNG"), 16, 16);
-                using (Gui.Answer(ResponseType.Ok, dialog => ((FileChooser)dialog).SetFilename(replacement)))
+                using (Gui.Answer(dialog => ((FileChooser)dialog).SetFilename(replacement) ? ResponseType.Ok : ResponseType.Cancel))
                 {
                     top.Click();
                 }

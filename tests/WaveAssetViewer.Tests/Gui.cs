@@ -96,15 +96,14 @@ namespace WaveAssetViewer.Tests
             return container?.Children.Select(c => Find<T>(c, name)).FirstOrDefault(c => c != null);
         }
 
-        /// <summary>Answers every dialog that the block opens with the response.</summary>
-        public static IDisposable Answer(ResponseType response, Action<Dialog> before = null)
+        /// <summary>Answers every dialog that the block opens, as the function says.</summary>
+        public static IDisposable Answer(Func<Dialog, ResponseType> response)
         {
             uint id = GLib.Timeout.Add(100, () =>
             {
                 foreach (var dialog in Gtk.Window.ListToplevels().OfType<Dialog>().Where(d => d.Visible))
                 {
-                    before?.Invoke(dialog);
-                    dialog.Respond(response);
+                    dialog.Respond(response(dialog));
                 }
 
                 return true;

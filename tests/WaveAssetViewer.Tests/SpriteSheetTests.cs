@@ -106,6 +106,27 @@ namespace WaveAssetViewer.Tests
         }
 
         [Fact]
+        public void AddSpritesCopiesTheChosenFileInAndTheNewSpriteQuestionAddsIt()
+        {
+            using (var gui = new Gui())
+            {
+                var window = OpenSheet(gui);
+                var before = gui.Scene;
+                string added = Gui.Image(Path.Combine(gui.Folder, "s6.png"), 10, 20);
+                using (Gui.Answer(dialog => dialog is FileChooserDialog chooser ? (chooser.SetFilename(added) ? ResponseType.Ok : ResponseType.Cancel) : ResponseType.Yes))
+                {
+                    Gui.Find<Button>(window, "importButton").Click();
+                    Gui.Pump(() => gui.Scene != before);
+                }
+
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.Equal(Names.Concat(new[] { "s6" }), Rows(window));
+                Assert.Equal((10, 20), (Sheet.Resources["s6"].Rectangle.Width, Sheet.Resources["s6"].Rectangle.Height));
+            }
+        }
+
+        [Fact]
         public void TexturePackerImportCutsTheListedSpritesAndAnInvalidFileChangesNothing()
         {
             using (var gui = new Gui())
@@ -117,7 +138,7 @@ namespace WaveAssetViewer.Tests
 
                 string invalid = Path.Combine(gui.Folder, "invalid.xml");
                 File.WriteAllText(invalid, "<TextureAtlas imagePath=");
-                using (Gui.Answer(ResponseType.Cancel))
+                using (Gui.Answer(dialog => ResponseType.Cancel))
                 {
                     import.Invoke(list, new object[] { invalid });
                 }
