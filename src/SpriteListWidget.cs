@@ -121,9 +121,9 @@ namespace WaveAssetViewer
                 this.Sort();
             };
 
-            // Registers the widget as a drop target with no targets or actions; OnDragDrop then
-            // requests the data itself.
-            Gtk.Drag.DestSet(this, 0, null, 0);
+            // Registers the widget as a drop target for file lists, which GTK accepts while they
+            // move over it; OnDragDrop then requests the data itself.
+            Gtk.Drag.DestSet(this, DestDefaults.Motion | DestDefaults.Highlight, new TargetEntry[] { new TargetEntry("text/uri-list", 0, 0) }, Gdk.DragAction.Copy);
             DragDataReceived += this.OnDragDataReceived;
             DragDrop += this.OnDragDrop;
 
@@ -523,10 +523,10 @@ namespace WaveAssetViewer
             if (args.SelectionData.Length > 0 && args.SelectionData.Format == 8)
             {
                 byte[] fileName = args.SelectionData.Data;
-                string names = System.Text.Encoding.UTF8.GetString(fileName);
+                // A NUL that some sources put after the list is not a file.
+                string names = System.Text.Encoding.UTF8.GetString(fileName).TrimEnd('\0');
                 var split = new List<string>(names.Split(new char[] { '\r', '\n' }));
                 split.RemoveAll(string.IsNullOrEmpty);
-                split.RemoveAt(split.Count - 1);
 
                 bool refresh = false;
                 foreach (string item in split)

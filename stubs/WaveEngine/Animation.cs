@@ -39,8 +39,6 @@ namespace WaveEngine.Components.Animation
 
         public AnimationState State { get; private set; }
 
-        public string CurrentAnimation { get; private set; }
-
         public float FramesPerSecond { get; protected set; }
 
         public int Frame
@@ -60,7 +58,6 @@ namespace WaveEngine.Components.Animation
 
         protected void Play(string name, int first, int last, bool loop, bool backwards)
         {
-            this.CurrentAnimation = name;
             this.first = Math.Min(first, last);
             this.last = Math.Max(first, last);
             this.loop = loop;

@@ -316,11 +316,8 @@ namespace WaveEngine.Framework
 
         public bool IsActive { get; private set; } = true;
 
-        public IApplication Application { get; private set; }
-
         public virtual void Initialize(IApplication application)
         {
-            this.Application = application;
             WaveServices.Initialize(application);
         }
 
@@ -338,8 +335,6 @@ namespace WaveEngine.Framework
         public void OnActivated() => this.IsActive = true;
 
         public void OnDeactivated() => this.IsActive = false;
-
-        public void Exit() => this.HasExited = true;
     }
 }
 

@@ -84,8 +84,6 @@ namespace WaveEngine.Framework.Graphics
                 this.Width = image.Width;
                 this.Height = image.Height;
             }
-
-            this.Path = path;
         }
 
         internal Texture2D(int width, int height)
@@ -93,8 +91,6 @@ namespace WaveEngine.Framework.Graphics
             this.Width = width;
             this.Height = height;
         }
-
-        public string Path { get; private set; }
 
         public int Width { get; private set; }
 
@@ -106,12 +102,9 @@ namespace WaveEngine.Framework.Graphics
     {
         public TextureCube(string path)
         {
-            this.Path = path;
             var face = Directory.GetFiles(path, "posx.*").FirstOrDefault();
             this.Size = face != null ? new Texture2D(face).Width : 0;
         }
-
-        public string Path { get; private set; }
 
         public int Size { get; private set; }
     }
@@ -139,8 +132,6 @@ namespace WaveEngine.Framework.Graphics
         protected Layer(RenderManager renderManager)
         {
         }
-
-        public CullMode CullMode => this.renderState.CullMode;
 
         protected virtual void SetDevice()
         {

@@ -6,7 +6,6 @@ namespace WaveEngine.Common.Math
 {
     public static class MathHelper
     {
-        public const float Pi = (float)System.Math.PI;
         public const float PiOver2 = (float)(System.Math.PI / 2);
     }
 
@@ -35,8 +34,6 @@ namespace WaveEngine.Common.Math
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X - b.X, a.Y - b.Y);
 
         public static Vector2 operator *(Vector2 a, float s) => new Vector2(a.X * s, a.Y * s);
-
-        public override string ToString() => $"({this.X}, {this.Y})";
     }
 
     public struct Vector3
@@ -77,8 +74,6 @@ namespace WaveEngine.Common.Math
         public static Vector3 Cross(Vector3 a, Vector3 b) =>
             new Vector3((a.Y * b.Z) - (a.Z * b.Y), (a.Z * b.X) - (a.X * b.Z), (a.X * b.Y) - (a.Y * b.X));
 
-        public static float Dot(Vector3 a, Vector3 b) => (a.X * b.X) + (a.Y * b.Y) + (a.Z * b.Z);
-
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
@@ -86,8 +81,6 @@ namespace WaveEngine.Common.Math
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.X, -a.Y, -a.Z);
 
         public static Vector3 operator *(Vector3 a, float s) => new Vector3(a.X * s, a.Y * s, a.Z * s);
-
-        public override string ToString() => $"({this.X}, {this.Y}, {this.Z})";
     }
 
     /// <summary>Row-major 4x4 matrix for row vectors: translation lives in M41..M43.</summary>
@@ -184,8 +177,6 @@ namespace WaveEngine.Common.Math
             this.Width = width;
             this.Height = height;
         }
-
-        public override string ToString() => $"{{X:{this.X} Y:{this.Y} Width:{this.Width} Height:{this.Height}}}";
     }
 }
 
@@ -249,8 +240,6 @@ namespace WaveEngine.Common.Graphics
         public override bool Equals(object obj) => obj is Color other && this == other;
 
         public override int GetHashCode() => (this.R << 24) | (this.G << 16) | (this.B << 8) | this.A;
-
-        public override string ToString() => $"#{this.R:x2}{this.G:x2}{this.B:x2}{this.A:x2}";
 
         private static byte ToByte(float value) => (byte)System.Math.Round(System.Math.Max(0, System.Math.Min(1, value)) * 255);
     }

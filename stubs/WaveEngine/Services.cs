@@ -193,8 +193,6 @@ namespace WaveEngine.Framework.Services
             return (T)asset;
         }
 
-        public bool IsAssetLoaded(string path) => this.loaded.ContainsKey(path);
-
         public void UnloadAsset(string path) => this.loaded.Remove(path);
     }
 }

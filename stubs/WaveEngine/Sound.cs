@@ -56,11 +56,8 @@ namespace WaveEngine.Framework.Sound
     {
         public SoundInfo(string path)
         {
-            this.Path = path;
             this.Duration = ReadWavDuration(path);
         }
-
-        public string Path { get; private set; }
 
         /// <summary>Length of the sound from its RIFF header (data size / byte rate).</summary>
         public TimeSpan Duration { get; private set; }
