@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Gtk;
 using WaveAssetViewer.GTK.Widgets;
 using WaveAssetViewer.Viewport;
@@ -37,6 +38,8 @@ namespace WaveAssetViewer
         public MainWindow(string[] args)
             : base(WindowType.Toplevel)
         {
+            // The widgets' awaits go on where GTK may be used: on its main loop.
+            SynchronizationContext.SetSynchronizationContext(new GtkSynchronizationContext());
             this.Title = "Asset Viewer";
             this.SetDefaultSize(1024, 700);
             this.statusLabel = new Label() { Xalign = 0 };
@@ -120,7 +123,7 @@ namespace WaveAssetViewer
                 panel = this.spriteList = new SpriteListWidget();
                 panel.SetSizeRequest(280, -1);
                 var names = sheet.Animations.Keys.ToArray();
-                clipChooser = CreateClipChooser(names, i => new Animation2DMessage() { Animation = sheet.Animations[names[i]] });
+                clipChooser = CreateClipChooser(names, i => sheet.Animations.TryGetValue(names[i], out var animation) ? new Animation2DMessage() { Animation = animation } : null);
             }
             else if (this.asset is CubeMapModel cubeMap)
             {
@@ -151,7 +154,8 @@ namespace WaveAssetViewer
         }
 
         /// <summary>
-        /// A chooser of the asset's clips that sends the chosen one; none where there are no clips.
+        /// A chooser of the asset's clips that sends the chosen one (a sprite sheet's edits may have
+        /// removed it); none where there are no clips.
         /// </summary>
         private static ComboBox CreateClipChooser(string[] names, Func<int, IMessage> message)
         {
@@ -163,9 +167,10 @@ namespace WaveAssetViewer
             var chooser = new ComboBox(names);
             chooser.Changed += (s, e) =>
             {
-                if (chooser.Active >= 0)
+                var chosen = chooser.Active >= 0 ? message(chooser.Active) : null;
+                if (chosen != null)
                 {
-                    WaveEditorServices.MessengerService.Send(message(chooser.Active));
+                    WaveEditorServices.MessengerService.Send(chosen);
                 }
             };
             return chooser;
@@ -241,6 +246,17 @@ namespace WaveAssetViewer
             WaveEditorServices.MessengerService.Unregister<UserPromptMessage>(this);
             WaveEditorServices.MessengerService.Unregister<RefreshAssetViewerMessage>(this);
             base.OnDestroyed();
+        }
+
+        /// <summary>
+        /// Posts continuations to the GTK main loop.
+        /// </summary>
+        private sealed class GtkSynchronizationContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Application.Invoke((s, e) => d(state));
+            }
         }
     }
 }

@@ -26,7 +26,6 @@ namespace WaveAssetViewer.Tests
 
         public Gui()
         {
-            SynchronizationContext.SetSynchronizationContext(new GtkContext());
             this.Folder = Path.Combine(Path.GetTempPath(), "WaveAssetViewer.Tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(this.Folder);
         }
@@ -154,12 +153,6 @@ namespace WaveAssetViewer.Tests
             }
 
             public void Dispose() => this.action();
-        }
-
-        /// <summary>Continuations of the window's awaits run on the GTK loop, as in the program.</summary>
-        private sealed class GtkContext : SynchronizationContext
-        {
-            public override void Post(SendOrPostCallback d, object state) => Application.Invoke((s, e) => d(state));
         }
     }
 }
