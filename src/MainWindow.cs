@@ -108,9 +108,9 @@ namespace WaveAssetViewer
             Bin bar = null;
             Bin panel = null;
             ComboBox clipChooser = null;
-            if (this.asset is SoundModel)
+            if (this.asset is SoundModel sound)
             {
-                bar = this.soundBar = new SoundBar() { Asset = (SoundModel)this.asset };
+                bar = this.soundBar = new SoundBar() { Asset = sound };
             }
             else if (this.asset is ModelAssetModel model)
             {

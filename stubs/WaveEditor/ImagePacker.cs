@@ -54,11 +54,8 @@ namespace WaveEditor.Exporter.Utils
 
                 try
                 {
-                    using (var stream = File.OpenRead(file))
-                    using (var image = System.Drawing.Image.FromStream(stream, false, false))
-                    {
-                        sprites.Add(new Sprite { Name = name, Width = image.Width, Height = image.Height });
-                    }
+                    var image = new Texture2D(file);
+                    sprites.Add(new Sprite { Name = name, Width = image.Width, Height = image.Height });
                 }
                 catch (Exception)
                 {

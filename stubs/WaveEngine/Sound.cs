@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using WaveEngine.Common.Media;
 
 namespace WaveEngine.Common.Media
@@ -108,10 +107,12 @@ namespace WaveEngine.Framework.Sound
 
     public class SoundPlayer
     {
-        private readonly List<SoundBank> banks = new List<SoundBank>();
         private readonly List<SoundInstance> instances = new List<SoundInstance>();
 
-        public void RegisterSoundBank(SoundBank bank) => this.banks.Add(bank);
+        /// <summary>Any sound info can be played, so a bank needs no bookkeeping.</summary>
+        public void RegisterSoundBank(SoundBank bank)
+        {
+        }
 
         public SoundInstance Play(SoundInfo sound, float volume, bool loop)
         {
