@@ -64,11 +64,16 @@ namespace WaveAssetViewer
         #endregion
 
         /// <summary>
-        /// Thumbnails are read from AssetPath, so it must be set before Init is called.
+        /// Thumbnails are read from AssetPath, so it must be set before Init is called. Without
+        /// that folder the faces can't be shown or replaced; the export reports it.
         /// </summary>
         public void Init(Viewport.Manager.IAssetViewport assetViewport)
         {
-            this.RefreshThumbnails();
+            this.Sensitive = Directory.Exists(this.AssetPath);
+            if (this.Sensitive)
+            {
+                this.RefreshThumbnails();
+            }
         }
 
         protected void OnRightButtonClicked(object sender, EventArgs e)

@@ -4,6 +4,7 @@ using WaveAssetViewer.Viewport;
 using WaveEditor.Core;
 using WaveEditor.Exporter;
 using WaveEditor.Exporter.Utils;
+using WaveEditor.GTKUtils.Messages;
 using WaveEngine.Common.Input;
 using WaveEngine.Framework.Services;
 
@@ -60,7 +61,12 @@ namespace WaveAssetViewer.WaveIntegration
 
             var result = AssetExporter.Export(project.Asset, project.AssetPath);
             this.Game.ShowAsset(result);
-            if (result.Success && this.AssetShown != null)
+            if (!result.Success)
+            {
+                // The game keeps its screen on a failed export; the status line says why.
+                WaveEditorServices.MessengerService.Send(new TextMessage() { Text = result.Error });
+            }
+            else if (this.AssetShown != null)
             {
                 this.AssetShown(this, result);
             }

@@ -87,8 +87,14 @@ namespace WaveEditor.Exporter
             switch (asset)
             {
                 case TextureModel _:
-                    File.Copy(source, copy, true);
-                    return new List<string> { copy };
+                    // The image is read and written anew, so a file that is no image fails here.
+                    string texture = Path.Combine(outputFolder, name + ".png");
+                    using (var image = new Bitmap(source))
+                    {
+                        image.Save(texture, ImageFormat.Png);
+                    }
+
+                    return new List<string> { texture };
 
                 case SoundModel sound:
                     File.Copy(source, copy, true);
@@ -256,9 +262,7 @@ namespace WaveEditor.Exporter.Helpers
                     family = new FontFamily(family.Name);
                 }
 
-                var style = new[] { FontStyle.Regular, FontStyle.Bold, FontStyle.Italic, FontStyle.Bold | FontStyle.Italic }
-                    .First(s => family.IsStyleAvailable(s));
-                using (var font = new Font(family, PixelSize, style, GraphicsUnit.Pixel))
+                using (var font = new Font(family, PixelSize, ReadStyle(fontPath), GraphicsUnit.Pixel))
                 using (var format = (StringFormat)StringFormat.GenericTypographic.Clone())
                 {
                     format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
@@ -304,6 +308,26 @@ namespace WaveEditor.Exporter.Helpers
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The style that the font file holds: bold and italic are bits 0 and 1 of the macStyle of
+        /// its 'head' table, as in FontStyle. A family looked up by name answers for all its files.
+        /// </summary>
+        private static FontStyle ReadStyle(string fontPath)
+        {
+            byte[] data = File.ReadAllBytes(fontPath);
+            int tables = (data[4] << 8) | data[5];
+            for (int record = 12; record < 12 + (16 * tables); record += 16)
+            {
+                if (System.Text.Encoding.ASCII.GetString(data, record, 4) == "head")
+                {
+                    int head = (data[record + 8] << 24) | (data[record + 9] << 16) | (data[record + 10] << 8) | data[record + 11];
+                    return (FontStyle)(data[head + 45] & 3);
+                }
+            }
+
+            return FontStyle.Regular;
         }
 
         [DllImport("libfontconfig.so.1")]

@@ -51,6 +51,28 @@ namespace WaveAssetViewer.Tests
         }
     
         [Fact]
+        public void AFailedExportIsReportedInTheStatusLineAndTheWindowStays()
+        {
+            using (var gui = new Gui())
+            {
+                File.WriteAllText(Path.Combine(gui.Folder, "corrupt.png"), "no image");
+                var failures = new[]
+                {
+                    (gui.Describe("missing", "TextureModel"), "No source file 'missing.*'"),
+                    (gui.Describe("corrupt", "TextureModel"), "GDI+"),
+                    (gui.Describe("sky", "CubeMapModel"), "Cube map folder"),
+                };
+                foreach (var (description, error) in failures)
+                {
+                    var window = new MainWindow(new[] { description });
+                    Gui.Pump(() => window.StatusText.Contains(error));
+                    Assert.True(window.Visible);
+                    window.Destroy();
+                }
+            }
+        }
+
+        [Fact]
         public void AFontIsShownOnTheGlyphAtlasRenderedFromItsFile()
         {
             using (var gui = new Gui())
