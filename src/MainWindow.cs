@@ -114,7 +114,8 @@ namespace WaveAssetViewer
             }
             else if (this.asset is ModelAssetModel model)
             {
-                bar = this.modelBar = new ModelBar() { Asset = model };
+                // ModelBar hides itself; it is shown only for a model with animations.
+                bar = this.modelBar = new ModelBar() { Asset = model, NoShowAll = !model.ExportAnimations };
                 clipChooser = CreateClipChooser(model.Animations.Select(a => a.Name).ToArray(), i => new AnimationMessage() { Animation = model.Animations[i] });
             }
             else if (this.asset is SpriteSheetModel sheet)

@@ -40,12 +40,27 @@ namespace WaveAssetViewer.Tests
                 Assert.Equal(AnimationState.Stopped, animation.State);
                 Gui.Find<HScale>(bar).Value = 5;
                 Assert.Equal(15, animation.Frame);
+                Gui.Find<Button>(bar, "playButton").Click();
+                Assert.Equal((AnimationState.Running, 15), (animation.State, animation.Frame));
 
                 var turned = model.Parent.FindComponent<Transform3D>();
                 Drag(window, 100, 60);
                 float before = turned.LocalRotation.Y;
                 Drag(window, 60, 20);
                 Assert.Equal(before - 0.2f, turned.LocalRotation.Y, 4);
+            }
+        }
+
+        [Fact]
+        public void AStaticModelHasNoModelBar()
+        {
+            using (var gui = new Gui())
+            {
+                File.WriteAllText(Path.Combine(gui.Folder, "rock.obj"), "v 0 0 0\nv 1 1 1\n");
+                var window = gui.Open(gui.Describe("rock", "ModelAssetModel", "ModelProfileModel", ", \"ExportAnimations\": false"));
+
+                Assert.IsType<ModelScene>(gui.Scene);
+                Assert.False(Gui.Find<ModelBar>(window).Visible);
             }
         }
 
@@ -72,6 +87,8 @@ namespace WaveAssetViewer.Tests
                 Gui.Find<HScale>(bar).Value = 45;
                 Assert.Equal(45, animation.Frame);
                 Gui.Pump(() => window.StatusText == "45 (1:50)");
+                Gui.Find<Button>(bar, "playButton").Click();
+                Assert.Equal((AnimationState.Running, 45), (animation.State, animation.Frame));
             }
         }
 

@@ -114,7 +114,10 @@ namespace WaveAssetViewer.Tests
         {
             if (this.Window != null)
             {
-                // What the window's timers queued runs while its widgets still exist.
+                // A playing bar's timer stops, and what the window's timers queued runs while its
+                // widgets still exist.
+                Find<ModelBar>(this.Window)?.Pause();
+                Find<SpriteSheetBar>(this.Window)?.Pause();
                 PumpFor(100);
 
                 // The window's tools are not destroyed with it in the program, which has one window.

@@ -171,8 +171,8 @@ namespace WaveAssetViewer.Viewport.Scenes
         {
             if (isAnimated)
             {
-                // Resumes only when the same range is already playing; any other range restarts
-                // the animation from minimum.
+                // Resumes when the range is the one last played, also after a pause, so playback
+                // goes on from the paused or sought frame; any other range restarts from minimum.
                 if (isPlaying && min == minimum && max == maximum)
                 {
                     this.animation.ResumeAnimation();
@@ -193,7 +193,6 @@ namespace WaveAssetViewer.Viewport.Scenes
             if (isAnimated)
             {
                 this.animation.StopAnimation();
-                isPlaying = false;
             }
         }
 

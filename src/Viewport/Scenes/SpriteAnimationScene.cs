@@ -179,8 +179,9 @@ namespace WaveAssetViewer.Viewport.Scenes
         {
             if (isAnimated)
             {
-                // Resumes only when range and speed both match the current playback; any change
-                // restarts from minimum at the new fps.
+                // Resumes when range and speed both match the last playback, also after a pause, so
+                // it goes on from the paused or sought frame; any change restarts from minimum at
+                // the new fps.
                 if (isPlaying && min == minimum && max == maximum && this.fps == fps)
                 {
                     this.animation2D.ResumeAnimation();
@@ -203,7 +204,6 @@ namespace WaveAssetViewer.Viewport.Scenes
             if (isAnimated)
             {
                 this.animation2D.StopAnimation();
-                isPlaying = false;
                 this.ShowScene();
             }
         }
