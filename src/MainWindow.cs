@@ -31,6 +31,8 @@ namespace WaveAssetViewer
         private SpriteSheetBar spriteSheetBar;
         private SpriteListWidget spriteList;
         private CubeMapWidget cubeMapWidget;
+        private ComboBox clipChooser;
+        private Func<int, IMessage> clipMessage;
 
         /// <summary>
         /// Opens the asset description given as the first argument.
@@ -107,7 +109,6 @@ namespace WaveAssetViewer
 
             Bin bar = null;
             Bin panel = null;
-            ComboBox clipChooser = null;
             if (this.asset is SoundModel sound)
             {
                 bar = this.soundBar = new SoundBar() { Asset = sound };
@@ -116,7 +117,7 @@ namespace WaveAssetViewer
             {
                 // ModelBar hides itself; it is shown only for a model with animations.
                 bar = this.modelBar = new ModelBar() { Asset = model, NoShowAll = !model.ExportAnimations };
-                clipChooser = CreateClipChooser(model.Animations.Select(a => a.Name).ToArray(), i => new AnimationMessage() { Animation = model.Animations[i] });
+                this.CreateClipChooser(model.Animations.Select(a => a.Name).ToArray(), i => new AnimationMessage() { Animation = model.Animations[i] });
             }
             else if (this.asset is SpriteSheetModel sheet)
             {
@@ -124,7 +125,7 @@ namespace WaveAssetViewer
                 panel = this.spriteList = new SpriteListWidget();
                 panel.SetSizeRequest(280, -1);
                 var names = sheet.Animations.Keys.ToArray();
-                clipChooser = CreateClipChooser(names, i => sheet.Animations.TryGetValue(names[i], out var animation) ? new Animation2DMessage() { Animation = animation } : null);
+                this.CreateClipChooser(names, i => sheet.Animations.TryGetValue(names[i], out var animation) ? new Animation2DMessage() { Animation = animation } : null);
             }
             else if (this.asset is CubeMapModel cubeMap)
             {
@@ -138,9 +139,9 @@ namespace WaveAssetViewer
                 viewportBox.PackStart(bar, false, false, 0);
             }
 
-            if (clipChooser != null)
+            if (this.clipChooser != null)
             {
-                viewportBox.PackStart(clipChooser, false, false, 0);
+                viewportBox.PackStart(this.clipChooser, false, false, 0);
             }
 
             if (panel != null)
@@ -155,26 +156,29 @@ namespace WaveAssetViewer
         }
 
         /// <summary>
-        /// A chooser of the asset's clips that sends the chosen one (a sprite sheet's edits may have
-        /// removed it); none where there are no clips.
+        /// A chooser of the asset's clips that sends the chosen one; none where there are no clips.
         /// </summary>
-        private static ComboBox CreateClipChooser(string[] names, Func<int, IMessage> message)
+        private void CreateClipChooser(string[] names, Func<int, IMessage> message)
         {
-            if (names.Length == 0)
+            if (names.Length > 0)
             {
-                return null;
+                this.clipChooser = new ComboBox(names);
+                this.clipMessage = message;
+                this.clipChooser.Changed += (s, e) => this.SendChosenClip();
             }
+        }
 
-            var chooser = new ComboBox(names);
-            chooser.Changed += (s, e) =>
+        /// <summary>
+        /// Sends the chosen clip as the asset holds it now (a sprite sheet's edits may have moved or
+        /// removed it).
+        /// </summary>
+        private void SendChosenClip()
+        {
+            var chosen = this.clipChooser != null && this.clipChooser.Active >= 0 ? this.clipMessage(this.clipChooser.Active) : null;
+            if (chosen != null)
             {
-                var chosen = chooser.Active >= 0 ? message(chooser.Active) : null;
-                if (chosen != null)
-                {
-                    WaveEditorServices.MessengerService.Send(chosen);
-                }
-            };
-            return chooser;
+                WaveEditorServices.MessengerService.Send(chosen);
+            }
         }
 
         /// <summary>
@@ -222,6 +226,9 @@ namespace WaveAssetViewer
             {
                 await this.spriteList.RefreshAsync((SpriteSheetModel)this.asset, this.assetPath);
                 this.viewport.ShowLoadedAsset();
+
+                // The bar of the sheet shown again plays the whole sheet until it hears the choice.
+                this.SendChosenClip();
             }
         }
 

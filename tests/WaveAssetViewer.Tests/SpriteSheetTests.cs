@@ -8,6 +8,7 @@ using WaveAssetViewer.Viewport.Scenes;
 using WaveEditor.Core;
 using WaveEditor.Core.Messages.AssetViewer;
 using WaveEngine.Common.Input;
+using WaveEngine.Components.Animation;
 using WaveEngine.Components.Graphics2D;
 using WaveEngine.Framework;
 using WaveEngine.Framework.Graphics;
@@ -74,6 +75,7 @@ namespace WaveAssetViewer.Tests
             {
                 var window = OpenSheet(gui);
                 var before = gui.Scene;
+                Gui.Find<ComboBox>(window).Active = 0;
 
                 Gui.Find<Button>(window, "sortDesc").Click();
                 Gui.Pump(() => gui.Scene != before);
@@ -82,6 +84,11 @@ namespace WaveAssetViewer.Tests
                 Assert.Equal(descending, Sheet.Resources.Keys);
                 Assert.Equal(Enumerable.Range(0, 6), Sheet.Resources.Values.Select(r => r.Index));
                 Assert.Equal(descending, Rows(window));
+
+                // The chosen animation "run" (3..5) still plays from its first frame.
+                Gui.Find<Button>(Gui.Find<SpriteSheetBar>(window), "playButton").Click();
+                var animation = Gui.SceneOf<SpriteAnimationScene>().EntityManager.AllEntities.Select(e => e.FindComponent<Animation2D>()).First(a => a != null);
+                Assert.Equal(3, animation.Frame);
             }
         }
 
@@ -189,6 +196,9 @@ namespace WaveAssetViewer.Tests
                     Assert.False(sent.Last().FromViewport);
                     Assert.True(Shown("s0"));
                     Assert.False(Shown("s2"));
+
+                    Click(gui, "s3", ButtonState.Pressed);
+                    Assert.Equal(new[] { "s0", "s3" }, sent.Last().SelectedSprites);
                 }
                 finally
                 {

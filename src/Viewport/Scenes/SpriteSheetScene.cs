@@ -130,9 +130,10 @@ namespace WaveAssetViewer.Viewport.Scenes
             }
 
             var sprites = message.SelectedSprites;
-            // An outside selection replaces the current highlight. Names not present in the sheet
-            // are skipped by SetSpriteVisibility.
+            // An outside selection replaces the current selection and highlight. Names not
+            // present in the sheet are skipped, as SetSpriteVisibility skips them.
             this.DeselectAll();
+            this.selectedSprites.AddRange(sprites.Where(this.spriteDictionary.ContainsKey));
 
             foreach (var sprite in sprites)
             {
