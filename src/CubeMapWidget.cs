@@ -126,6 +126,10 @@ namespace WaveAssetViewer
                 string destPath = FileUtils.PathCombine(this.AssetPath, path + extension);
                 var pattern = string.Format("{0}.*", path);
 
+                // The image is read first: the chosen file may be this face's stored image, which
+                // the deletes below remove.
+                byte[] image = File.ReadAllBytes(fc.Filename);
+
                 // Deleting every existing file for this face, whatever its extension, keeps one
                 // image per face; otherwise a new png beside an old jpg would leave two matches,
                 // and RefreshThumbnail takes whichever it lists first.
@@ -136,9 +140,7 @@ namespace WaveAssetViewer
                     File.Delete(oldFile);
                 }
 
-                // The copy runs after the deletes, so destPath no longer exists; File.Copy without
-                // overwrite would throw if it still did.
-                File.Copy(fc.Filename, destPath);
+                File.WriteAllBytes(destPath, image);
                 UpdateButton(button, destPath);
 
                 if (this.PropertyChanged != null)

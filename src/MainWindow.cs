@@ -224,10 +224,21 @@ namespace WaveAssetViewer
         {
             if (this.spriteList != null)
             {
-                await this.spriteList.RefreshAsync((SpriteSheetModel)this.asset, this.assetPath);
+                try
+                {
+                    await this.spriteList.RefreshAsync((SpriteSheetModel)this.asset, this.assetPath);
+                }
+                catch (Exception e)
+                {
+                    // The sprite folder can't be read: the status line says why.
+                    this.statusLabel.Text = e.Message;
+                    return;
+                }
+
                 this.viewport.ShowLoadedAsset();
 
-                // The bar of the sheet shown again plays the whole sheet until it hears the choice.
+                // The chosen animation is sent again as the sheet holds it now; an edit may have
+                // moved its range.
                 this.SendChosenClip();
             }
         }

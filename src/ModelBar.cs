@@ -135,10 +135,13 @@ namespace WaveAssetViewer
         {
             this.animationCommand = command;
 
-            // Each command creates another timer and drops the previous one; the old timer stays
-            // subscribed and is not stopped.
-            this.timer = new Timer(Interval);
-            this.timer.Elapsed += this.OnTick;
+            // One timer serves every command: a model shown anew keeps the running timer, which
+            // Pause stops, and reads the new command.
+            if (this.timer == null)
+            {
+                this.timer = new Timer(Interval);
+                this.timer.Elapsed += this.OnTick;
+            }
         }
 
         private void Play()
@@ -171,11 +174,12 @@ namespace WaveAssetViewer
         private void UpdateFrame()
         {
             // Frames over frames per second give seconds; 1e7 ticks per second makes a TimeSpan.
-            // Frame 48 at 24 fps gives 2 s, shown as "48 (2:00)".
+            // Frame 48 at 24 fps gives 2 s, shown as "48 (2:00)"; past a minute the seconds go on,
+            // as in "1500 (62:50)".
             long ticks = (long)((this.animationCommand.Frame / this.Asset.FramesPerSecond) * 1e7f);
             TimeSpan ts = TimeSpan.FromTicks(ticks);
 
-            this.textMessage.Text = string.Format("{0} ({1:s\\:ff})", this.animationCommand.Frame, ts);
+            this.textMessage.Text = string.Format("{0} ({1}:{2:ff})", this.animationCommand.Frame, (int)ts.TotalSeconds, ts);
             WaveEditorServices.MessengerService.Send(this.textMessage);
         }
 
@@ -238,6 +242,21 @@ namespace WaveAssetViewer
         private void OnAnimationChange(AnimationMessage message)
         {
             this.CurrentAnimation = message.Animation;
+        }
+
+        /// <summary>
+        /// The timer and the messenger let go of a destroyed bar.
+        /// </summary>
+        protected override void OnDestroyed()
+        {
+            WaveEditorServices.MessengerService.Unregister<AnimationMessage>(this);
+            WaveEditorServices.MessengerService.Unregister<AnimationCommand>(this);
+            if (this.timer != null)
+            {
+                this.timer.Dispose();
+            }
+
+            base.OnDestroyed();
         }
 
         protected virtual void Build()

@@ -42,9 +42,9 @@ namespace WaveAssetViewer
         private ImagePacker packer = new ImagePacker();
         private string spriteSheetDirectory;
         /// <summary>
-        /// Static so it is shared by every instance. It is true only while a refresh started by a
-        /// drop is being sent, so that new files found during that send are added without asking
-        /// the user.
+        /// Static so it is shared by every instance. It is true from a drop until the refresh that
+        /// the drop sent has packed, so that new files found by that refresh are added without
+        /// asking the user.
         /// </summary>
         private static bool ignoreNewElements = false;
         /// <summary>
@@ -254,8 +254,9 @@ namespace WaveAssetViewer
             this.Static = false;
 
             bool refresh = false;
-            // The first file whose name matches "name.*" is taken, whatever its extension.
-            string fileName = Directory.GetFiles(this.spriteSheetDirectory, string.Format("{0}.*", sprite.Name)).FirstOrDefault();
+            // The sprite's own image is taken, whatever its image extension; "name.b.png" or
+            // "name.txt" is not it.
+            string fileName = Directory.GetFiles(this.spriteSheetDirectory, string.Format("{0}.*", sprite.Name)).FirstOrDefault(f => IsSpriteImage(f, sprite.Name));
             if (fileName != null)
             {
                 File.Delete(fileName);
@@ -271,6 +272,15 @@ namespace WaveAssetViewer
             this.RefreshIndices();
 
             return refresh;
+        }
+
+        /// <summary>
+        /// Whether the file is the sprite's image, as Pack pairs them: its name less the extension
+        /// is the sprite's name and the extension is a texture type.
+        /// </summary>
+        private static bool IsSpriteImage(string file, string spriteName)
+        {
+            return System.IO.Path.GetFileNameWithoutExtension(file) == spriteName && TexturePreprocessor.TextureExtension.Contains(System.IO.Path.GetExtension(file).ToLower());
         }
 
         /// <summary>
@@ -552,11 +562,10 @@ namespace WaveAssetViewer
 
                 if (refresh)
                 {
-                    // Only around this send, new files found while refreshing are accepted without
-                    // a question.
+                    // New files found by the refresh that this send asks for are accepted without
+                    // a question; RefreshAsync clears the flag once it has packed.
                     ignoreNewElements = true;
                     WaveEditorServices.MessengerService.Send(this.refreshMessage);
-                    ignoreNewElements = false;
                 }
             }
         }
@@ -626,7 +635,23 @@ namespace WaveAssetViewer
                 string spriteSheetName = System.IO.Path.GetFileNameWithoutExtension(assetPath);
                 this.spriteSheetDirectory = FileUtils.PathCombine(projectDirectory, spriteSheetName);
 
-                var texturePacked = this.Pack();
+                List<SpriteSheetResource> texturePacked;
+                try
+                {
+                    texturePacked = this.Pack();
+                }
+                catch (Exception e)
+                {
+                    // A sheet folder that can't be read fails the refresh for its caller.
+                    this.refreshing = false;
+                    completionTask.SetException(e);
+                    return;
+                }
+                finally
+                {
+                    ignoreNewElements = false;
+                }
+
                 int index = 0;
 
                 if (texturePacked == null)
@@ -640,7 +665,7 @@ namespace WaveAssetViewer
                     // Rows are added only for sprites that still have an image file. Index counts
                     // the rows added, so skipped sprites leave no gap.
                     string[] existingSpriteFiles = Directory.GetFiles(this.spriteSheetDirectory, string.Format("{0}.*", packed.Name));
-                    string spriteFile = FileUtils.ToForwardSlash(existingSpriteFiles.FirstOrDefault());
+                    string spriteFile = FileUtils.ToForwardSlash(existingSpriteFiles.FirstOrDefault(f => IsSpriteImage(f, packed.Name)));
 
                     if (File.Exists(spriteFile))
                     {
@@ -1118,7 +1143,10 @@ namespace WaveAssetViewer
 
                     string destinationFile = FileUtils.PathCombine(this.spriteSheetDirectory, string.Format("{0}.png", spriteName));
                     spriteBitmap.Save(destinationFile);
+                    spriteBitmap.Dispose();
                 }
+
+                spritesheetBitmap.Dispose();
 
                 this.Static = true;
                 this.spriteSheet.Width = texturePackerModel.Width;
@@ -1126,6 +1154,15 @@ namespace WaveAssetViewer
             }
 
             WaveEditorServices.MessengerService.Send(this.refreshMessage);
+        }
+
+        /// <summary>
+        /// The messenger lets go of a destroyed list.
+        /// </summary>
+        protected override void OnDestroyed()
+        {
+            WaveEditorServices.MessengerService.Unregister<SpriteSelectedMessage>(this);
+            base.OnDestroyed();
         }
 
         private void ShowTexturePackerError()

@@ -167,17 +167,20 @@ namespace WaveAssetViewer
         /// <param name="command">Command.</param>
         private void OnAnimationCommandExecute(Animation2DCommand command)
         {
-            this.playCommand.Minimum = 0;
-            // Unlike Init, this reads Resources without a null check, so it throws for an asset
-            // with no resources.
-            this.playCommand.Maximum = this.Asset.Resources.Count;
+            // The bounds stay those of the current animation, as Init or the chosen animation set
+            // them, so the slider keeps its range relative to First.
+            this.playCommand.Minimum = this.currentAnimation.First;
+            this.playCommand.Maximum = this.currentAnimation.End;
 
             this.animationCommand = command;
 
-            // Each incoming command creates and subscribes a new timer; an earlier timer is
-            // neither stopped nor unsubscribed here.
-            this.timer = new Timer(Interval);
-            this.timer.Elapsed += this.OnTick;
+            // One timer serves every command: a sheet shown anew keeps the running timer, which
+            // Pause stops, and reads the new command.
+            if (this.timer == null)
+            {
+                this.timer = new Timer(Interval);
+                this.timer.Elapsed += this.OnTick;
+            }
         }
 
         /// <summary>
@@ -232,9 +235,9 @@ namespace WaveAssetViewer
             long ticksAtFrame = (long)((float)this.animationCommand.Frame / this.currentAnimation.FramesPerSecond * 10000000);
             TimeSpan time = TimeSpan.FromTicks(ticksAtFrame);
 
-            // Shows the frame and the time as seconds and hundredths, so frame 45 at 30 fps reads
-            // "45 (1:50)".
-            this.textMessage.Text = string.Format("{0} ({1:s\\:ff})", this.animationCommand.Frame, time);
+            // Shows the frame and the time as whole seconds and hundredths, so frame 45 at 30 fps
+            // reads "45 (1:50)" and frame 1900 reads "1900 (63:33)".
+            this.textMessage.Text = string.Format("{0} ({1}:{2:ff})", this.animationCommand.Frame, (int)time.TotalSeconds, time);
             WaveEditorServices.MessengerService.Send<TextMessage>(this.textMessage);
         }
 
@@ -323,6 +326,21 @@ namespace WaveAssetViewer
         private void OnAnimationChange(Animation2DMessage message)
         {
             this.CurrentAnimation = message.Animation;
+        }
+
+        /// <summary>
+        /// The timer and the messenger let go of a destroyed bar.
+        /// </summary>
+        protected override void OnDestroyed()
+        {
+            WaveEditorServices.MessengerService.Unregister<Animation2DMessage>(this);
+            WaveEditorServices.MessengerService.Unregister<Animation2DCommand>(this);
+            if (this.timer != null)
+            {
+                this.timer.Dispose();
+            }
+
+            base.OnDestroyed();
         }
     }
 }

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Gtk;
 using WaveAssetViewer.Viewport.Scenes;
+using WaveEditor.Core;
+using WaveEditor.GTKUtils.Messages;
 using WaveEngine.Common.Input;
 using WaveEngine.Components.Animation;
 using WaveEngine.Framework.Animation;
@@ -89,6 +91,18 @@ namespace WaveAssetViewer.Tests
                 Gui.Pump(() => window.StatusText == "45 (1:50)");
                 Gui.Find<Button>(bar, "playButton").Click();
                 Assert.Equal((AnimationState.Running, 45), (animation.State, animation.Frame));
+
+                // The sheet shown anew while it plays: Pause still stops the bar's ticks.
+                var before = gui.Scene;
+                Gui.Find<Button>(window, "sortDesc").Click();
+                Gui.Pump(() => gui.Scene != before);
+                Gui.Find<Button>(bar, "pauseButton").Click();
+                Gui.PumpFor(100);
+                int ticks = 0;
+                WaveEditorServices.MessengerService.Register<TextMessage>(this, m => ticks++);
+                Gui.PumpFor(300);
+                WaveEditorServices.MessengerService.Unregister<TextMessage>(this);
+                Assert.Equal(0, ticks);
             }
         }
 

@@ -44,6 +44,15 @@ namespace WaveAssetViewer.Tests
                 Assert.Equal(new[] { "posy.png" }, Directory.GetFiles(folder, "posy.*").Select(Path.GetFileName));
                 Assert.IsType<CubeMapScene>(gui.Scene);
                 Assert.NotSame(before, gui.Scene);
+
+                // Choosing the face's own stored image keeps it.
+                string right = Path.Combine(folder, "posx.png");
+                using (Gui.Answer(dialog => ((FileChooser)dialog).SetFilename(right) ? ResponseType.Ok : ResponseType.Cancel))
+                {
+                    Gui.Find<Button>(widget, "rightButton").Click();
+                }
+
+                Assert.Equal(new[] { right }, Directory.GetFiles(folder, "posx.*"));
             }
         }
 

@@ -113,6 +113,22 @@ namespace WaveAssetViewer.Tests
         }
 
         [Fact]
+        public void ASpriteRemovedOutsideTheViewerTakesNoOtherSpritesImageWithIt()
+        {
+            using (var gui = new Gui())
+            {
+                string image = Gui.Image(Path.Combine(gui.Folder, "hero", "s0.b.png"), 16, 8);
+                using (Gui.Answer(dialog => ResponseType.Close))
+                {
+                    var window = gui.Open(gui.Describe("hero", "SpriteSheetModel", "SpriteSheetProfileModel",
+                        ", \"Resources\": { \"s0\": { \"Name\": \"s0\", \"Index\": 0 }, \"s0.b\": { \"Name\": \"s0.b\", \"Index\": 1 } }"));
+                    Assert.True(File.Exists(image));
+                    Assert.Equal(new[] { "s0.b" }, Rows(window));
+                }
+            }
+        }
+
+        [Fact]
         public void AddSpritesCopiesTheChosenFileInAndTheNewSpriteQuestionAddsIt()
         {
             using (var gui = new Gui())

@@ -61,6 +61,7 @@ namespace WaveAssetViewer.Tests
                     (gui.Describe("missing", "TextureModel"), "No source file 'missing.*'"),
                     (gui.Describe("corrupt", "TextureModel"), "GDI+"),
                     (gui.Describe("sky", "CubeMapModel"), "Cube map folder"),
+                    (gui.Describe("hero", "SpriteSheetModel", "SpriteSheetProfileModel"), "'" + Path.Combine(gui.Folder, "hero") + "'"),
                 };
                 foreach (var (description, error) in failures)
                 {

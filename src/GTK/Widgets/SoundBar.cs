@@ -62,9 +62,14 @@ namespace WaveAssetViewer.GTK.Widgets
             this.timer.Start();
 
             // Playback begins automatically two seconds after Init returns to the caller; as an
-            // async void method, exceptions after this point are not observed by the caller.
+            // async void method, exceptions after this point are not observed by the caller. A
+            // play or stop of the user's in those two seconds stands: a play leaves IsPlaying set,
+            // and a stop, or the end of the sound, stops the timer.
             await Task.Delay(2000);
-            this.Play();
+            if (this.timer.Enabled && !this.IsPlaying)
+            {
+                this.Play();
+            }
         }
 
         /// <summary>
@@ -158,10 +163,13 @@ namespace WaveAssetViewer.GTK.Widgets
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         protected void OnLoopToggled(object sender, EventArgs e)
         {
-            // Restarts the progress reference so the bar counts from zero, without restarting the
-            // sound.
-            this.initTime = DateTime.Now;
-            this.timeBar.Fraction = 0;
+            // A playing sound keeps the loop state it was started with, so its progress stays;
+            // otherwise the bar counts from zero.
+            if (!this.IsPlaying)
+            {
+                this.initTime = DateTime.Now;
+                this.timeBar.Fraction = 0;
+            }
         }
 
         /// <summary>
@@ -173,6 +181,20 @@ namespace WaveAssetViewer.GTK.Widgets
             this.IsPlaying = false;
             this.timeBar.Fraction = 0;
             this.timer.Stop();
+        }
+
+        /// <summary>
+        /// The timer and the messenger let go of a destroyed bar.
+        /// </summary>
+        protected override void OnDestroyed()
+        {
+            WaveEditorServices.MessengerService.Unregister<StopCommand>(this);
+            if (this.timer != null)
+            {
+                this.timer.Dispose();
+            }
+
+            base.OnDestroyed();
         }
 
         /// <summary>
