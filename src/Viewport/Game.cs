@@ -58,7 +58,12 @@ namespace WaveAssetViewer.Viewport
                     scene = new CubeMapScene();
                 }
 
-                // Throws when the asset matches none of the types, because scene stays null.
+                // An asset of none of these types has no scene, and the current screen stays.
+                if (scene == null)
+                {
+                    return;
+                }
+
                 scene.ExportInfo = exportResult;
                 scene.Game = this;
 

@@ -348,6 +348,9 @@ namespace WaveAssetViewer.WaveIntegration
                 }
 
                 this.graphicsContext.Dispose();
+                // A second Dispose finds no context and repeats none of this.
+                this.graphicsContext = null;
+                this.IsDisposed = true;
             }
         }
 

@@ -106,6 +106,20 @@ namespace WaveAssetViewer.Tests
             }
         }
 
+        [Fact]
+        public void ASheetWithAnimationsButNoSpritesIgnoresPlay()
+        {
+            using (var gui = new Gui())
+            {
+                Directory.CreateDirectory(Path.Combine(gui.Folder, "hero"));
+                var window = gui.Open(gui.Describe("hero", "SpriteSheetModel", "SpriteSheetProfileModel", ", \"Animations\": { \"walk\": { \"First\": 0, \"End\": 3 } }"));
+
+                Gui.Find<ComboBox>(window).Active = 0;
+                Gui.Find<Button>(Gui.Find<SpriteSheetBar>(window), "playButton").Click();
+                Assert.False(Gui.SceneOf<SpriteAnimationScene>().IsVisible);
+            }
+        }
+
         /// <summary>A left-button drag along x through the engine's input, one game update a step.</summary>
         private static void Drag(MainWindow window, int fromX, int toX)
         {

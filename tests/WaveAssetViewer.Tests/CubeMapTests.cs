@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Gtk;
+using WaveAssetViewer.Viewport.Messages;
 using WaveAssetViewer.Viewport.Scenes;
+using WaveEditor.Core;
+using WaveEngine.Components.Graphics3D;
+using WaveEngine.Framework.Graphics;
 using WaveEngine.Common.Input;
 using WaveEngine.Framework.Services;
 using Xunit;
@@ -66,7 +71,15 @@ namespace WaveAssetViewer.Tests
                     Gui.Image(Path.Combine(gui.Folder, "sky", face + ".png"), 8, 8);
                 }
 
+                var thumbnails = new List<ThumbnailMessage>();
+                WaveEditorServices.MessengerService.Register<ThumbnailMessage>(thumbnails, thumbnails.Add);
                 var window = gui.Open(gui.Describe("sky", "CubeMapModel"));
+                Gui.Pump(() => thumbnails.Count > 0);
+                WaveEditorServices.MessengerService.Unregister<ThumbnailMessage>(thumbnails);
+
+                // The preview takes back what the thumbnail changed: sphere, skybox and camera.
+                Assert.Equal(1, gui.Scene.EntityManager.Find("sphereEntity").FindComponent<Transform3D>().Scale.X);
+                Assert.True(gui.Scene.RenderManager.ActiveCamera3D.Entity.FindComponent<Skybox>().IsVisible);
                 var camera = gui.Scene.RenderManager.ActiveCamera3D.Transform;
                 var steps = new[] { (100, ButtonState.Release), (100, ButtonState.Pressed), (160, ButtonState.Pressed) };
                 var positions = steps.Select(step =>

@@ -19,7 +19,7 @@ namespace WaveAssetViewer.Viewport.Entities
         public CustomCamera(string name, Vector3 position, Vector3 lookAt)
             : base(name, position, lookAt)
         {
-            this.behavior = new CustomCameraBehavior();
+            this.behavior = new CustomCameraBehavior() { LookAt = lookAt };
             this.entity.AddComponent(this.behavior);
         }
 

@@ -107,9 +107,6 @@ namespace WaveAssetViewer.Viewport.Scenes
                 return null;
             }
 
-            // Runs on the calling thread before rendering; subclasses can change camera and
-            // objects here.
-            this.PrepareThumbnailRender();
             RenderTarget renderTarget = null;
             ScreenContext screenContext = null;
 
@@ -118,6 +115,9 @@ namespace WaveAssetViewer.Viewport.Scenes
             // and awaited.
             var task = WaveServices.Dispatcher.RunOnWaveThread(() =>
             {
+                // Subclasses change camera and objects here, on the engine thread, before
+                // rendering.
+                this.PrepareThumbnailRender();
                 renderTarget = WaveServices.GraphicsDevice.RenderTargets.GetTemporalRenderTarget(ThumbnailSize, ThumbnailSize, PixelFormat.R8G8B8A8_UNorm);
                 screenContext = WaveServices.ScreenContextManager.CurrentContext;
 

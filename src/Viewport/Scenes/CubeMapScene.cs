@@ -2,6 +2,7 @@ namespace WaveAssetViewer.Viewport.Scenes
 {
     using System;
     using System.Linq;
+    using System.Threading.Tasks;
     using WaveAssetViewer.Viewport.Entities;
     using WaveEngine.Common.Graphics;
     using WaveEngine.Common.Math;
@@ -139,8 +140,21 @@ namespace WaveAssetViewer.Viewport.Scenes
         }
 
         /// <summary>
-        /// Moves the camera by hand, enlarges the sphere to scale 2 and hides the skybox. None of
-        /// this is undone, so the preview keeps these changes after a thumbnail.
+        /// The preview takes back what PrepareThumbnailRender changed: the camera's orbit, the
+        /// sphere's size and the skybox.
+        /// </summary>
+        public override async Task<byte[]> CreateThumbnail()
+        {
+            var thumbnail = await base.CreateThumbnail();
+            this.camera.Orbit(Vector2.Zero);
+            this.sphere.FindComponent<Transform3D>().Scale = Vector3.One;
+            this.UpdateVisibility();
+            return thumbnail;
+        }
+
+        /// <summary>
+        /// Moves the camera by hand, enlarges the sphere to scale 2 and hides the skybox, for the
+        /// thumbnail only: CreateThumbnail undoes it.
         /// </summary>
         protected override void PrepareThumbnailRender()
         {

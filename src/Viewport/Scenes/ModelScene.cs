@@ -144,9 +144,10 @@ namespace WaveAssetViewer.Viewport.Scenes
             Vector3 cameraPos = new Vector3(1.5f, 0f, 0f) * distance + middle;
             this.initRotation = new Vector3(0, MathHelper.PiOver2, 0);
             Transform3D modelTransform = this.modelEntity.FindComponent<Transform3D>();
-            // Offsetting by -middle centres the model on its parent, so the pivot rotates it about
-            // its own centre and the camera can look at the origin.
-            modelTransform.LocalPosition = -middle;
+            // The model is turned before it is moved, so the offset is -middle turned the same way:
+            // that centres the model on its parent, so the pivot rotates it about its own centre
+            // and the camera can look at the origin.
+            modelTransform.LocalPosition = -(Matrix.CreateTranslation(middle.X, middle.Y, middle.Z) * Matrix.CreateRotationY(this.initRotation.Y)).Translation;
             modelTransform.Rotation = initRotation;
 
             this.camera = new FixedCamera3D("camera", cameraPos, Vector3.Zero)

@@ -69,9 +69,9 @@ namespace WaveAssetViewer.Viewport.Scenes
 
             this.spriteSheet = this.Assets.LoadAsset<SpriteSheet>(this.ExportInfo.Outputs.First().Path);
 
-            // Without any animation, Animation2D is never added and every playback command is
-            // ignored.
-            this.isAnimated = this.spriteSheet.SpriteAnimations.Count > 0;
+            // Without any animation, or without a texture to show it on, Animation2D is never
+            // added and every playback command is ignored.
+            this.isAnimated = this.spriteSheet.SpriteAnimations.Count > 0 && this.spriteSheet.Texture != null;
             var texture = this.spriteSheet.Texture;
             this.isPlaying = false;
             if (texture != null) 
@@ -83,7 +83,7 @@ namespace WaveAssetViewer.Viewport.Scenes
                             DrawOrder = 0.3f,
                             Origin = Vector2.Center
                         })
-                    .AddComponent(new SpriteAtlas(this.ExportInfo.Outputs.First().Path, spriteSheet.SpriteDictionary.Keys.First()))
+                    .AddComponent(new SpriteAtlas(this.ExportInfo.Outputs.First().Path, spriteSheet.SpriteDictionary.Keys.FirstOrDefault()))
                     .AddComponent(new SpriteAtlasRenderer(typeof(AlphaLayer), AddressMode.LinearClamp));
 
                 if (this.isAnimated)
