@@ -120,18 +120,6 @@ namespace WaveAssetViewer.Tests
                 Find<SpriteSheetBar>(this.Window)?.Pause();
                 PumpFor(100);
 
-                // The window's tools are not destroyed with it in the program, which has one window.
-                foreach (var tool in new Widget[] { Find<SpriteListWidget>(this.Window), Find<ModelBar>(this.Window), Find<SpriteSheetBar>(this.Window), Find<GTK.Widgets.SoundBar>(this.Window) })
-                {
-                    var messenger = WaveEditor.Core.WaveEditorServices.MessengerService;
-                    messenger.Unregister<WaveEditor.Core.Messages.AssetViewer.SpriteSelectedMessage>(tool);
-                    messenger.Unregister<WaveEditor.Core.Messages.AssetViewer.AnimationMessage>(tool);
-                    messenger.Unregister<WaveEditor.Core.Messages.AssetViewer.Animation2DMessage>(tool);
-                    messenger.Unregister<Viewport.Commands.AnimationCommand>(tool);
-                    messenger.Unregister<Viewport.Commands.Animation2DCommand>(tool);
-                    messenger.Unregister<Viewport.Commands.StopCommand>(tool);
-                }
-
                 this.Window.Destroy();
             }
         }
