@@ -64,7 +64,7 @@ namespace WaveAssetViewer
         private Gtk.HBox hbox1;
         private Gtk.Button sortAsc;
         private Gtk.Button sortDesc;
-        private Gtk.Button sortDesc1;
+        private Gtk.Button texturePackerButton;
         private Gtk.Button importButton;
 
         /// <summary>
@@ -133,13 +133,13 @@ namespace WaveAssetViewer
             {
             };
             
-            var nameCell = new Gtk.CellRendererText();
-            nameCell.Editable = false;
-            nameCell.Edited += this.OnNameEdited;
-
             var indexCell = new Gtk.CellRendererText();
             indexCell.Editable = false;
             indexCell.Edited += this.OnNameEdited;
+
+            var nameCell = new Gtk.CellRendererText();
+            nameCell.Editable = false;
+            nameCell.Edited += this.OnNameEdited;
 
             var pixbufRenderer = new CellRendererPixbuf();
 
@@ -148,10 +148,10 @@ namespace WaveAssetViewer
             nameColumn.PackStart(pixbufRenderer, false);
             nameColumn.AddAttribute(pixbufRenderer, "pixbuf", 0);
 
-            nameColumn.PackStart(nameCell, false);
-            nameColumn.AddAttribute(nameCell, "text", 1);
             nameColumn.PackStart(indexCell, false);
-            nameColumn.AddAttribute(indexCell, "text", 2);
+            nameColumn.AddAttribute(indexCell, "text", 1);
+            nameColumn.PackStart(nameCell, false);
+            nameColumn.AddAttribute(nameCell, "text", 2);
 
             this.treeview1.AppendColumn(nameColumn);
 
@@ -396,10 +396,10 @@ namespace WaveAssetViewer
         /// </summary>
         private void SelectSprites(List<string> sprites)
         {
-            var sortedSprites = new string[sprites.Count];
-            sprites.CopyTo(sortedSprites);
+            var spriteNames = new string[sprites.Count];
+            sprites.CopyTo(spriteNames);
 
-            foreach (var sprite in sortedSprites)
+            foreach (var sprite in spriteNames)
             {
                 TreePath resourceTreePath = null;
 
@@ -435,12 +435,12 @@ namespace WaveAssetViewer
                 return;
             }
 
-            var selectedPaths = this.GetSelectedSprites();
-            List<string> selectedResources = selectedPaths.Select(r => r.Name).ToList();
+            var selectedSprites = this.GetSelectedSprites();
+            List<string> selectedNames = selectedSprites.Select(r => r.Name).ToList();
 
             var spriteSelectedMessage = new SpriteSelectedMessage
             {
-                SelectedSprites = selectedResources,
+                SelectedSprites = selectedNames,
             };
 
             WaveEditorServices.MessengerService.Send(spriteSelectedMessage);
@@ -477,7 +477,7 @@ namespace WaveAssetViewer
             this.spriteSheet.Resources.Clear();
 
             int length = this.store.IterNChildren();
-            List<SpriteSheetResource> adjacentResources = new List<SpriteSheetResource>();
+            List<SpriteSheetResource> orderedResources = new List<SpriteSheetResource>();
             this.store.GetIterFirst(out iter);
             // Builds the new order, keeping one copy of each resource. A duplicate keeps its first
             // position unless the second copy is the new row, in which case it moves to the end of
@@ -487,17 +487,17 @@ namespace WaveAssetViewer
             for (int i = 0; i < length; ++i)
             {
                 var resource = this.store.GetValue(iter, 3) as SpriteSheetResource;
-                if (adjacentResources.Contains(resource))
+                if (orderedResources.Contains(resource))
                 {
                     if (i == newIndex)
                     {
-                        adjacentResources.Remove(resource);
-                        adjacentResources.Add(resource);
+                        orderedResources.Remove(resource);
+                        orderedResources.Add(resource);
                     }
                 }
                 else
                 {
-                    adjacentResources.Add(resource);
+                    orderedResources.Add(resource);
                 }
 
                 this.store.IterNext(ref iter);
@@ -506,7 +506,7 @@ namespace WaveAssetViewer
             int index = 0;
             // Indices and dictionary order are rebuilt from the list so the three orders agree
             // again.
-            foreach (var resource in adjacentResources)
+            foreach (var resource in orderedResources)
             {
                 resource.Index = index++;
                 this.spriteSheet.Resources[resource.Name] = resource;
@@ -532,9 +532,9 @@ namespace WaveAssetViewer
         {
             if (args.SelectionData.Length > 0 && args.SelectionData.Format == 8)
             {
-                byte[] fileName = args.SelectionData.Data;
+                byte[] data = args.SelectionData.Data;
                 // A NUL that some sources put after the list is not a file.
-                string names = System.Text.Encoding.UTF8.GetString(fileName).TrimEnd('\0');
+                string names = System.Text.Encoding.UTF8.GetString(data).TrimEnd('\0');
                 var split = new List<string>(names.Split(new char[] { '\r', '\n' }));
                 split.RemoveAll(string.IsNullOrEmpty);
 
@@ -675,7 +675,7 @@ namespace WaveAssetViewer
                         int imageHeight;
                         // Example: a 48x24 image has aspect 2 and gives a 24x12 thumbnail. A 24x48
                         // image has aspect 0.5 and gives 12x24.
-                        float aspect = (float)image.Width / (float)image.Height;
+                        float aspect = (float)image.Width / image.Height;
                         if (aspect > 1)
                         {
                             imageWidth = SpriteListWidget.IconSize;
@@ -852,7 +852,7 @@ namespace WaveAssetViewer
         /// drop refresh is being sent. The dialog blocks until answered, and anything but Yes
         /// counts as No.
         /// </summary>
-        private bool ShowNewSpritesQuestion(List<string> folderDictionary)
+        private bool ShowNewSpritesQuestion(List<string> newSprites)
         {
             if (ignoreNewElements)
             {
@@ -861,12 +861,12 @@ namespace WaveAssetViewer
 
             string title;
             StringBuilder messageBuilder = new StringBuilder();
-            if (folderDictionary.Count == 1)
+            if (newSprites.Count == 1)
             {
                 title = "Add new sprite?";
 
                 messageBuilder.Append("The sprite '");
-                messageBuilder.Append(folderDictionary[0]);
+                messageBuilder.Append(newSprites[0]);
                 messageBuilder.AppendLine("' has been added.");
                 messageBuilder.AppendLine();
                 messageBuilder.AppendLine("Do you want to add it to this sprite sheet?");
@@ -878,10 +878,10 @@ namespace WaveAssetViewer
                 messageBuilder.AppendLine("The sprites");
                 messageBuilder.AppendLine();
 
-                for (int i = 0; i < folderDictionary.Count; i++)
+                for (int i = 0; i < newSprites.Count; i++)
                 {
                     messageBuilder.Append("'");
-                    messageBuilder.Append(folderDictionary[i]);
+                    messageBuilder.Append(newSprites[i]);
                     messageBuilder.AppendLine("'");
                 }
 
@@ -1015,16 +1015,16 @@ namespace WaveAssetViewer
         /// </summary>
         protected void OnImportClicked(object sender, EventArgs e)
         {
-            string currentProjectFile = this.GetTexturePackerFile();
+            string texturePackerFile = this.GetTexturePackerFile();
 
-            if (string.IsNullOrEmpty(currentProjectFile))
+            if (string.IsNullOrEmpty(texturePackerFile))
             {
                 return;
             }
 
             if (this.spriteSheet.Resources.Count > 0)
             {
-                if (!this.ShowImportQuestion(currentProjectFile))
+                if (!this.ShowImportQuestion(texturePackerFile))
                 {
                     return;
                 }
@@ -1032,12 +1032,12 @@ namespace WaveAssetViewer
                 this.ClearSprites();
             }
 
-            this.ImportTexturePacker(currentProjectFile);
+            this.ImportTexturePacker(texturePackerFile);
         }
 
         private string GetTexturePackerFile()
         {
-            string currentProjectFile = null;
+            string texturePackerFile = null;
 
             FileChooserDialog dialog = new FileChooserDialog("Select TexturePacker XML file", (Gtk.Window)this.Toplevel, FileChooserAction.Open);
             dialog.AddButton("Cancel", ResponseType.Cancel);
@@ -1050,11 +1050,11 @@ namespace WaveAssetViewer
 
             if (dialog.Run() == (int)ResponseType.Ok)
             {
-                currentProjectFile = dialog.Filename;
+                texturePackerFile = dialog.Filename;
             }
 
             dialog.Destroy();
-            return currentProjectFile;
+            return texturePackerFile;
         }
 
         /// <summary>
@@ -1228,16 +1228,16 @@ namespace WaveAssetViewer
             sortDescChild.Expand = false;
             sortDescChild.Fill = false;
 
-            this.sortDesc1 = new Gtk.Button();
-            tooltips.SetTip(this.sortDesc1, "Import TexturePacker file", "Import TexturePacker file");
-            this.sortDesc1.CanFocus = true;
-            this.sortDesc1.Name = "sortDesc1";
-            this.sortDesc1.UseUnderline = true;
+            this.texturePackerButton = new Gtk.Button();
+            tooltips.SetTip(this.texturePackerButton, "Import TexturePacker file", "Import TexturePacker file");
+            this.texturePackerButton.CanFocus = true;
+            this.texturePackerButton.Name = "sortDesc1";
+            this.texturePackerButton.UseUnderline = true;
             Gtk.Image texturePackerImage = new Gtk.Image();
             texturePackerImage.Pixbuf = new Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/texturePacker.ico"));
-            this.sortDesc1.Image = texturePackerImage;
-            this.hbox1.Add(this.sortDesc1);
-            Gtk.Box.BoxChild texturePackerChild = (Gtk.Box.BoxChild)this.hbox1[this.sortDesc1];
+            this.texturePackerButton.Image = texturePackerImage;
+            this.hbox1.Add(this.texturePackerButton);
+            Gtk.Box.BoxChild texturePackerChild = (Gtk.Box.BoxChild)this.hbox1[this.texturePackerButton];
             texturePackerChild.Position = 2;
             texturePackerChild.Expand = false;
             texturePackerChild.Fill = false;
@@ -1266,13 +1266,12 @@ namespace WaveAssetViewer
                 this.Child.ShowAll();
             }
 
-            // sortDesc starts hidden because the list starts ascending. sortDesc1 is the
-            // TexturePacker import button.
+            // sortDesc starts hidden because the list starts ascending.
             this.sortDesc.Hide();
-            this.sortDesc1.Hide();
+            this.texturePackerButton.Hide();
             this.Hide();
 
-            this.sortDesc1.Clicked += this.OnImportClicked;
+            this.texturePackerButton.Clicked += this.OnImportClicked;
             this.importButton.Clicked += this.OnImportButtonClicked;
         }
     }
