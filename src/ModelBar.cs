@@ -42,7 +42,7 @@ namespace WaveAssetViewer
 
         private TextMessage textMessage;
 
-        private Gtk.HBox soundBar;
+        private Gtk.HBox barBox;
         private Gtk.Button playButton;
         private Gtk.Button pauseButton;
         private Gtk.HScale animationBar;
@@ -173,10 +173,10 @@ namespace WaveAssetViewer
 
         private void UpdateFrame()
         {
-            // Frames over frames per second give seconds; 1e7 ticks per second makes a TimeSpan.
+            // Frames over frames per second give seconds, and seconds give a TimeSpan's ticks.
             // Frame 48 at 24 fps gives 2 s, shown as "48 (2:00)"; past a minute the seconds go on,
             // as in "1500 (62:50)".
-            long ticks = (long)((this.animationCommand.Frame / this.Asset.FramesPerSecond) * 1e7f);
+            long ticks = (long)((this.animationCommand.Frame / this.Asset.FramesPerSecond) * TimeSpan.TicksPerSecond);
             TimeSpan ts = TimeSpan.FromTicks(ticks);
 
             this.textMessage.Text = string.Format("{0} ({1}:{2:ff})", this.animationCommand.Frame, (int)ts.TotalSeconds, ts);
@@ -265,9 +265,9 @@ namespace WaveAssetViewer
             Stetic.BinContainer.Attach(this);
             this.Name = "WaveAssetViewer.ModelBar";
 
-            this.soundBar = new Gtk.HBox();
-            this.soundBar.Name = "soundBar";
-            this.soundBar.Spacing = 6;
+            this.barBox = new Gtk.HBox();
+            this.barBox.Name = "soundBar";
+            this.barBox.Spacing = 6;
 
             this.playButton = new Gtk.Button();
             this.playButton.CanFocus = true;
@@ -277,8 +277,8 @@ namespace WaveAssetViewer
             Gtk.Image playImage = new Gtk.Image();
             playImage.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/play.png"));
             this.playButton.Image = playImage;
-            this.soundBar.Add(this.playButton);
-            Gtk.Box.BoxChild playButtonChild = (Gtk.Box.BoxChild)this.soundBar[this.playButton];
+            this.barBox.Add(this.playButton);
+            Gtk.Box.BoxChild playButtonChild = (Gtk.Box.BoxChild)this.barBox[this.playButton];
             // All three children pack from the end, so position 0 (play) sits rightmost and the
             // slider lies to their left.
             playButtonChild.PackType = Gtk.PackType.End;
@@ -294,8 +294,8 @@ namespace WaveAssetViewer
             Gtk.Image pauseImage = new Gtk.Image();
             pauseImage.Pixbuf = new Gdk.Pixbuf(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/pause.png"));
             this.pauseButton.Image = pauseImage;
-            this.soundBar.Add(this.pauseButton);
-            Gtk.Box.BoxChild pauseButtonChild = (Gtk.Box.BoxChild)this.soundBar[this.pauseButton];
+            this.barBox.Add(this.pauseButton);
+            Gtk.Box.BoxChild pauseButtonChild = (Gtk.Box.BoxChild)this.barBox[this.pauseButton];
             pauseButtonChild.PackType = Gtk.PackType.End;
             pauseButtonChild.Position = 1;
             pauseButtonChild.Expand = false;
@@ -312,12 +312,12 @@ namespace WaveAssetViewer
             this.animationBar.DrawValue = false;
             this.animationBar.Digits = 0;
             this.animationBar.ValuePos = Gtk.PositionType.Right;
-            this.soundBar.Add(this.animationBar);
-            Gtk.Box.BoxChild animationBarChild = (Gtk.Box.BoxChild)this.soundBar[this.animationBar];
+            this.barBox.Add(this.animationBar);
+            Gtk.Box.BoxChild animationBarChild = (Gtk.Box.BoxChild)this.barBox[this.animationBar];
             animationBarChild.PackType = Gtk.PackType.End;
             animationBarChild.Position = 2;
 
-            this.Add(this.soundBar);
+            this.Add(this.barBox);
             if (this.Child != null)
             {
                 this.Child.ShowAll();

@@ -19,7 +19,7 @@ namespace WaveAssetViewer
         /// Period of the playback timer in milliseconds; each tick refreshes the slider and the
         /// frame label from the command's current frame.
         /// </summary>
-        private const double Interval = 50.0f;
+        private const double Interval = 50;
         private bool isPlaying;
         private IAssetViewport viewport;
 
@@ -232,7 +232,7 @@ namespace WaveAssetViewer
         {
             // Frames over frames per second give seconds, with their fraction: frame 45 at 30 fps
             // gives 1.5 seconds.
-            long ticksAtFrame = (long)((float)this.animationCommand.Frame / this.currentAnimation.FramesPerSecond * 10000000);
+            long ticksAtFrame = (long)((float)this.animationCommand.Frame / this.currentAnimation.FramesPerSecond * TimeSpan.TicksPerSecond);
             TimeSpan time = TimeSpan.FromTicks(ticksAtFrame);
 
             // Shows the frame and the time as whole seconds and hundredths, so frame 45 at 30 fps

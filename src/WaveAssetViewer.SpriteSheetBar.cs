@@ -2,7 +2,7 @@ namespace WaveAssetViewer
 {
     public partial class SpriteSheetBar
     {
-        private global::Gtk.HBox soundBar;
+        private global::Gtk.HBox barBox;
         private global::Gtk.Button playButton;
         private global::Gtk.Button pauseButton;
         private global::Gtk.HScale animationBar;
@@ -15,9 +15,9 @@ namespace WaveAssetViewer
             global::Stetic.BinContainer.Attach(this);
             this.Name = "WaveAssetViewer.SpriteSheetBar";
 
-            this.soundBar = new global::Gtk.HBox();
-            this.soundBar.Name = "soundBar";
-            this.soundBar.Spacing = 6;
+            this.barBox = new global::Gtk.HBox();
+            this.barBox.Name = "soundBar";
+            this.barBox.Spacing = 6;
 
             this.playButton = new global::Gtk.Button();
             this.playButton.CanFocus = true;
@@ -29,8 +29,8 @@ namespace WaveAssetViewer
             // directory.
             playImage.Pixbuf = new global::Gdk.Pixbuf(global::System.IO.Path.Combine(global::System.AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/play.png"));
             this.playButton.Image = playImage;
-            this.soundBar.Add(this.playButton);
-            global::Gtk.Box.BoxChild playChild = ((global::Gtk.Box.BoxChild)(this.soundBar[this.playButton]));
+            this.barBox.Add(this.playButton);
+            global::Gtk.Box.BoxChild playChild = ((global::Gtk.Box.BoxChild)(this.barBox[this.playButton]));
             // Packed from the end, so position 0 puts this button at the far right.
             playChild.PackType = global::Gtk.PackType.End;
             playChild.Position = 0;
@@ -45,8 +45,8 @@ namespace WaveAssetViewer
             global::Gtk.Image pauseImage = new global::Gtk.Image();
             pauseImage.Pixbuf = new global::Gdk.Pixbuf(global::System.IO.Path.Combine(global::System.AppDomain.CurrentDomain.BaseDirectory, "./Resources/Icons/pause.png"));
             this.pauseButton.Image = pauseImage;
-            this.soundBar.Add(this.pauseButton);
-            global::Gtk.Box.BoxChild pauseChild = ((global::Gtk.Box.BoxChild)(this.soundBar[this.pauseButton]));
+            this.barBox.Add(this.pauseButton);
+            global::Gtk.Box.BoxChild pauseChild = ((global::Gtk.Box.BoxChild)(this.barBox[this.pauseButton]));
             pauseChild.PackType = global::Gtk.PackType.End;
             pauseChild.Position = 1;
             pauseChild.Expand = false;
@@ -66,12 +66,12 @@ namespace WaveAssetViewer
             this.animationBar.DrawValue = false;
             this.animationBar.Digits = 0;
             this.animationBar.ValuePos = global::Gtk.PositionType.Right;
-            this.soundBar.Add(this.animationBar);
-            global::Gtk.Box.BoxChild animationChild = ((global::Gtk.Box.BoxChild)(this.soundBar[this.animationBar]));
+            this.barBox.Add(this.animationBar);
+            global::Gtk.Box.BoxChild animationChild = ((global::Gtk.Box.BoxChild)(this.barBox[this.animationBar]));
             animationChild.PackType = global::Gtk.PackType.End;
             animationChild.Position = 2;
 
-            this.Add(this.soundBar);
+            this.Add(this.barBox);
             if(this.Child != null)
             {
                 // Children are shown while the bar itself stays hidden until its owner shows it.

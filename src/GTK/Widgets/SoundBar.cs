@@ -86,8 +86,7 @@ namespace WaveAssetViewer.GTK.Widgets
                 if (this.isPlaying)
                 {
                     var duration = this.Asset.Duration.TotalSeconds;
-                    var now = DateTime.Now;
-                    double elapsed = (now - this.initTime).TotalSeconds;
+                    double elapsed = (DateTime.Now - this.initTime).TotalSeconds;
 
                     // The remainder wraps progress each cycle; for a 4 s sound, 9 s elapsed gives (9 %
                     // 4) / 4 = 0.25. A zero duration makes this NaN.
