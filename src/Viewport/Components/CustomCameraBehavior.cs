@@ -168,24 +168,16 @@ namespace WaveAssetViewer.Viewport.Components
 
         public void CommitChanges()
         {
-            float scope = this.zoom;
-            float orbitDelta_Y;
-            float orbitDelta_X;
             Vector3 lookAt = this.LookAt;
-            orbitDelta_Y = this.phi;
-            orbitDelta_X = this.theta;
 
             // Eye and up start as translations along X and Y; the same Z-then-Y rotation turns
             // both, so up stays perpendicular to the view.
-            Matrix matrix = Matrix.CreateTranslation(scope, 0f, 0f);
-            Matrix mEyeMatrix = Matrix.CreateTranslation(0f, 1f, 0f);
-            Matrix rotation = Matrix.CreateRotationZ(orbitDelta_Y) * Matrix.CreateRotationY(orbitDelta_X);
+            Matrix eyeMatrix = Matrix.CreateTranslation(this.zoom, 0f, 0f);
+            Matrix upMatrix = Matrix.CreateTranslation(0f, 1f, 0f);
+            Matrix rotation = Matrix.CreateRotationZ(this.phi) * Matrix.CreateRotationY(this.theta);
 
-            Matrix result1 = matrix * rotation;
-            Matrix result2 = mEyeMatrix * rotation;
-            Vector3 pos = result1.Translation;
-            this.mPosition = pos;
-            this.mUp = result2.Translation;
+            this.mPosition = (eyeMatrix * rotation).Translation;
+            this.mUp = (upMatrix * rotation).Translation;
             // The eye is offset from LookAt, so panning moves the camera and the target together.
             this.Camera.Transform.Position = this.mPosition + lookAt;
             this.Camera.Transform.LookAt(lookAt);

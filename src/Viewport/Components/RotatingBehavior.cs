@@ -109,12 +109,12 @@ namespace WaveAssetViewer.Viewport.Components
         private static readonly float halfPi = MathHelper.PiOver2;
 
         /// <summary>
-        /// With absolut set, delta replaces the angles; otherwise it is subtracted from them. Phi
+        /// With absolute set, delta replaces the angles; otherwise it is subtracted from them. Phi
         /// is clamped to plus or minus pi/2 in both cases.
         /// </summary>
-        public void Orbit(Vector2 delta, bool absolut = false)
+        public void Orbit(Vector2 delta, bool absolute = false)
         {
-            if (absolut)
+            if (absolute)
             {
                 this.theta = delta.X;
                 this.phi = delta.Y;
@@ -137,14 +137,12 @@ namespace WaveAssetViewer.Viewport.Components
 
         public void CommitChanges()
         {
-            // This matrix is never read; only the Euler components below are written.
-            Matrix matrix = Matrix.CreateRotationZ(this.phi) * Matrix.CreateRotationY(this.theta);
-            Vector3 lr = this.Transform.LocalRotation;
-            lr.Z = this.phi;
-            this.Transform.LocalRotation = lr;
-            Vector3 lr2 = this.childTransform.LocalRotation;
-            lr2.Y = this.theta;
-            this.childTransform.LocalRotation = lr2;
+            Vector3 rotation = this.Transform.LocalRotation;
+            rotation.Z = this.phi;
+            this.Transform.LocalRotation = rotation;
+            Vector3 childRotation = this.childTransform.LocalRotation;
+            childRotation.Y = this.theta;
+            this.childTransform.LocalRotation = childRotation;
         }
     }
 }

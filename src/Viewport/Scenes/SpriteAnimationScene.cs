@@ -120,13 +120,13 @@ namespace WaveAssetViewer.Viewport.Scenes
             WaveEditorServices.MessengerService.Register<PlayCommand>(this, this.PlayCommandExecute);
             WaveEditorServices.MessengerService.Register<StopCommand>(this, this.StopCommandExecute);
             WaveEditorServices.MessengerService.Register<FrameCommand>(this, this.FrameCommandExecute);
-            WaveEditorServices.MessengerService.Register<WaveEditor.Core.Messages.AssetViewer.SpriteSelectedMessage>(this, this.SpriteSeletedExecute);
+            WaveEditorServices.MessengerService.Register<WaveEditor.Core.Messages.AssetViewer.SpriteSelectedMessage>(this, this.SpriteSelectedExecute);
         }
 
         /// <summary>
         /// Selecting a sprite in the sheet view hands the viewport back to SpriteSheetScene.
         /// </summary>
-        private void SpriteSeletedExecute(WaveEditor.Core.Messages.AssetViewer.SpriteSelectedMessage obj)
+        private void SpriteSelectedExecute(WaveEditor.Core.Messages.AssetViewer.SpriteSelectedMessage message)
         {
             this.HideScene();
         }
