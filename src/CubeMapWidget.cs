@@ -163,7 +163,7 @@ namespace WaveAssetViewer
                 fileButton.TooltipText = destPath;
                 // Thumbnails are forced to 100x100 whatever the source aspect ratio, fitting
                 // inside the 110x110 buttons set in the designer.
-                fileButton.Image = new Gtk.Image(PixbufHelper.GetPixbuf(System.IO.Path.Combine(destPath))
+                fileButton.Image = new Gtk.Image(PixbufHelper.GetPixbuf(destPath)
                 .ScaleSimple(100, 100, InterpType.Bilinear));
             });            
         }

@@ -6,7 +6,7 @@ namespace WaveAssetViewer.WaveIntegration
 {
     /// <summary>
     /// WaveEngine's main application, implement partially. For WaveAssetViewer, as only assets are being shown,
-    /// the WaveEngine Game class was extended to a Game instance, where only some specific Bootstories (rendering, update, etc.)
+    /// the WaveEngine Game class was extended to a Game instance, where only some specific parts (rendering, update, etc.)
     /// are  called and the rest is ignored.
     /// </summary>
     public class GameApp : BaseApplication

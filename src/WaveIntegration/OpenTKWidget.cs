@@ -159,7 +159,7 @@ namespace WaveAssetViewer.WaveIntegration
             public XVisualClass Class;
             public long RedMask;
             public long GreenMask;
-            public long blueMask;
+            public long BlueMask;
             public int ColormapSize;
             public int BitsPerRgb;
 
@@ -170,14 +170,14 @@ namespace WaveAssetViewer.WaveIntegration
             }
         }
 
-        [DllImport("libX11.so.6"), System.Security.SuppressUnmanagedCodeSecurity]
+        [DllImport(linux_libx11_name), System.Security.SuppressUnmanagedCodeSecurity]
         static extern void XFree(IntPtr handle);
 
         const string linux_libgdk_x11_name = "libgdk-x11-2.0.so.0";
-        [DllImport("libgdk-x11-2.0.so.0"), System.Security.SuppressUnmanagedCodeSecurity]
+        [DllImport(linux_libgdk_x11_name), System.Security.SuppressUnmanagedCodeSecurity]
         static extern IntPtr gdk_x11_drawable_get_xid(IntPtr gdkDisplay);
 
-        [DllImport("libgdk-x11-2.0.so.0"), System.Security.SuppressUnmanagedCodeSecurity]
+        [DllImport(linux_libgdk_x11_name), System.Security.SuppressUnmanagedCodeSecurity]
         static extern IntPtr gdk_x11_display_get_xdisplay(IntPtr gdkDisplay);
 
         const int GLX_NONE = 0x0;
@@ -200,7 +200,7 @@ namespace WaveAssetViewer.WaveIntegration
         const int GLX_ACCUM_ALPHA_SIZE = 17;
 
         const string linux_libgl_name = "libGL.so.1";
-        [DllImport("libGL.so.1"), System.Security.SuppressUnmanagedCodeSecurity]
+        [DllImport(linux_libgl_name), System.Security.SuppressUnmanagedCodeSecurity]
         static extern IntPtr glXChooseVisual(IntPtr display, int screen, int[] attr);
 
         [System.Flags]
@@ -626,8 +626,8 @@ namespace WaveAssetViewer.WaveIntegration
                 attributes.Add(this.AccumulatorBPP / 4);
                 attributes.Add(GLX_ACCUM_ALPHA_SIZE);
                 attributes.Add(this.AccumulatorBPP / 4);
-                // glXChooseVisual requires this terminator, which GLX defines as none.
-                attributes.Add(0);
+                // glXChooseVisual requires this terminator.
+                attributes.Add(GLX_NONE);
                 return attributes;
             }
         }
